@@ -24,7 +24,7 @@ namespace DRAVEVIA.CIU.Contexts
             }
             switch(InteractionStatus)
             {
-                case ConsoleInteractionStatus.Idle: return (byte)ConsolePortStatus.MANUAL;
+                case ConsoleInteractionStatus.Null: return (byte)ConsolePortStatus.MANUAL;
                 case ConsoleInteractionStatus.Released: return (byte)ConsolePortStatus.CRANE_FROZEN;
                 case ConsoleInteractionStatus.Exception: return (byte)ConsolePortStatus.CONSOLE_COMM_EXCEPTION;
             }
