@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DRAVEVIA.CIU.Contexts;
 using DRAVEVIA.CIU.Message;
 using DRAVEVIA.CIU.Common;
-using WmsClient_Platform;
+using static DRAVEVIA.CIU.Contexts.WmsClient_Platform;
 
 namespace DRAVEVIA.CIU.Contexts
 {
