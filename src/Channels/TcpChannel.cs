@@ -97,7 +97,7 @@ namespace DRAVEVIA.CIU.Channels
                 }
                 catch (Exception ex)
                 {
-                    throw new DecoderException(ex);
+                    throw new DecoderException(ex.Message, ex);
                 }
                 context.FireChannelRead(decoded);
             }
@@ -115,7 +115,7 @@ namespace DRAVEVIA.CIU.Channels
                 }
                 catch (Exception ex)
                 {
-                    var exception = new EncoderException(ex);
+                    var exception = new EncoderException(ex.Message, ex);
                     context.FireExceptionCaught(exception);
                     return Task.FromException(exception);
                 }

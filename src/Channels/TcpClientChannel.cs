@@ -106,7 +106,7 @@ namespace DRAVEVIA.CIU.Channels
             }
             catch (Exception ex)
             {
-                Logger?.Warn($"Connect to {Host}:{Port} failed: {ex.Message}");
+                Logger?.Warn($"Connect to {Host}:{Port} failed: {ex.GetBaseException().Message}");
             }
             finally
             {

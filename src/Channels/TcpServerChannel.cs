@@ -131,7 +131,7 @@ namespace DRAVEVIA.CIU.Channels
             }
             catch (Exception ex)
             {
-                Logger?.Warn($"Listen on port {Port} failed: {ex.Message}");
+                Logger?.Warn($"Listen on port {Port} failed: {ex.GetBaseException().Message}");
             }
             finally
             {
