@@ -8,7 +8,7 @@ namespace DRAVEVIA.CIU.Message
     /// Historian stores. CreateFromPayload keeps a frame that is already whole (the CMSH and CMSL
     /// input frames, header included) with the frame's trans id and the given time. CreateFromBody
     /// takes any other body unchanged (a text as its UTF-8 bytes), with trans id BodyTransId and
-    /// the time it is made.
+    /// the time it is made. DateTime is universal time, the clock the publishers measure with.
     /// </summary>
     public class DcMsg : MsgBase
     {
@@ -23,13 +23,13 @@ namespace DRAVEVIA.CIU.Message
             {
                 m_Payload = payload,
                 m_TransId = FramedMsg.ReadTransId(payload, payload.Length),
-                DateTime = time,
+                DateTime = time.ToUniversalTime(),
             };
         }
 
         public static DcMsg CreateFromBody(byte[] body)
         {
-            return new DcMsg { m_Payload = body, m_TransId = BodyTransId };
+            return new DcMsg { m_Payload = body, m_TransId = BodyTransId, DateTime = DateTime.UtcNow };
         }
 
         public static DcMsg CreateFromBody(string body)
