@@ -118,12 +118,20 @@ namespace DRAVEVIA.CIU.Channels
         }
     }
 
+    /// <summary>
+    /// A console server blocks the thread that reads its console until the ACCS link fetches the
+    /// last control data, so its connections get a thread of their own.
+    /// </summary>
     public class ConsoleTcpServerChannel : TcpServerChannel
     {
+        private readonly IEventLoopGroup m_ChildGroup = new MultithreadEventLoopGroup(1);
+
         public ConsoleTcpServerChannel()
         {
             Codec = TcpCodec.Console;
         }
+
+        protected override IEventLoopGroup ChildGroup => m_ChildGroup;
     }
 
     public class VmsTcpServerChannel : TcpServerChannel

@@ -35,12 +35,17 @@ namespace DRAVEVIA.CIU.Channels
 
         public ITcpServerChannelHandler ChannelHandler { get; set; }
 
+        /// <summary>
+        /// The event loops that serve the accepted connections.
+        /// </summary>
+        protected virtual IEventLoopGroup ChildGroup => EventLoopGroup;
+
         protected override ITcpChannelHandler Handler => ChannelHandler;
 
         public void Initialize()
         {
             m_Bootstrap = new ServerBootstrap()
-                .Group(EventLoopGroup, EventLoopGroup)
+                .Group(EventLoopGroup, ChildGroup)
                 .Channel<TcpServerSocketChannel>()
                 .Option(ChannelOption.SoReuseaddr, true)
                 .ChildOption(ChannelOption.TcpNodelay, true)

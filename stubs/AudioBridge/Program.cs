@@ -5,6 +5,7 @@
 // (root/pass unless --auth USER:PASSWORD is given); wrong or missing ones get 401.
 // A peer counts as "Online" when its address is one of the bridges this program serves.
 // Usage: dotnet run --project stubs/AudioBridge -- [--auth USER:PASSWORD] PORT [PORT ...]
+// Tests may run the same bridges in-process: new AudioBridges(ports) ... Dispose().
 using System.Net;
 using System.Text;
 
@@ -32,46 +33,81 @@ if (ports.Count == 0)
     return 1;
 }
 
-var expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(auth));
-var hosts = ports.Select(p => $"127.0.0.1:{p}").ToHashSet();
-var peers = ports.ToDictionary(p => p, p => new List<Peer>());
-var nextId = 1;
+using var bridges = new AudioBridges(ports, auth, Console.WriteLine);
+Console.WriteLine($"Audio bridges on {string.Join(", ", ports.Select(p => $"127.0.0.1:{p}"))}, credentials {auth}.");
+await Task.Delay(Timeout.Infinite);
+return 0;
 
-var listener = new HttpListener();
-foreach (var port in ports)
+/// <summary>
+/// The bridges on the given ports of 127.0.0.1, served until disposed; log gets one line a request.
+/// </summary>
+public sealed class AudioBridges : IDisposable
 {
-    listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-}
-listener.Start();
-Console.WriteLine($"Audio bridges on {string.Join(", ", hosts)}, credentials {auth}.");
+    private readonly HttpListener m_Listener = new HttpListener();
+    private readonly HashSet<string> m_Hosts;
+    private readonly Dictionary<int, List<Peer>> m_Peers;
+    private readonly string m_Expected;
+    private readonly Action<string> m_Log;
+    private int m_NextId = 1;
 
-while (true)
-{
-    var context = await listener.GetContextAsync();
-    var request = context.Request;
-    var port = request.LocalEndPoint.Port;
-    var query = request.QueryString;
-    var action = query["action"];
-    int status;
-    string body;
-    lock (peers)
+    public AudioBridges(IEnumerable<int> ports, string auth = "root:pass", Action<string> log = null)
     {
-        (status, body) = Handle();
+        m_Expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(auth));
+        m_Hosts = ports.Select(p => $"127.0.0.1:{p}").ToHashSet();
+        m_Peers = ports.ToDictionary(p => p, p => new List<Peer>());
+        m_Log = log ?? (_ => { });
+        foreach (var port in m_Peers.Keys)
+        {
+            m_Listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        }
+        m_Listener.Start();
+        _ = ServeAsync();
     }
-    Console.WriteLine($"{port} {action} {status}");
-    if (status == 401)
-    {
-        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"AudioBridge\"");
-    }
-    var bytes = Encoding.UTF8.GetBytes(body);
-    context.Response.StatusCode = status;
-    context.Response.ContentType = "text/plain";
-    context.Response.OutputStream.Write(bytes);
-    context.Response.Close();
 
-    (int, string) Handle()
+    public void Dispose()
     {
-        if (request.Headers["Authorization"] != expected)
+        m_Listener.Close();
+    }
+
+    private async Task ServeAsync()
+    {
+        while (m_Listener.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = await m_Listener.GetContextAsync();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            var request = context.Request;
+            var port = request.LocalEndPoint.Port;
+            var action = request.QueryString["action"];
+            int status;
+            string body;
+            lock (m_Peers)
+            {
+                (status, body) = Handle(request, m_Peers[port], action);
+            }
+            m_Log($"{port} {action} {status}");
+            if (status == 401)
+            {
+                context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"AudioBridge\"");
+            }
+            var bytes = Encoding.UTF8.GetBytes(body);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "text/plain";
+            context.Response.OutputStream.Write(bytes);
+            context.Response.Close();
+        }
+    }
+
+    private (int, string) Handle(HttpListenerRequest request, List<Peer> list, string action)
+    {
+        var query = request.QueryString;
+        if (request.Headers["Authorization"] != m_Expected)
         {
             return (401, "Unauthorized\n");
         }
@@ -79,7 +115,6 @@ while (true)
         {
             return (404, "Not found\n");
         }
-        var list = peers[port];
         switch (action)
         {
             case "axar:GetAudioPeers":
@@ -91,7 +126,7 @@ while (true)
                     text.Append($"Peer_{n + 1}_Configuration_Name=\"{peer.Name}\"\n");
                     text.Append($"Peer_{n + 1}_Configuration_Address_IPAddress=\"{peer.Address}\"\n");
                     text.Append($"Peer_{n + 1}_Configuration_Leader=false\n");
-                    text.Append($"Peer_{n + 1}_ConnectionStatus=\"{(hosts.Contains(peer.Address) ? "Online" : "Offline")}\"\n");
+                    text.Append($"Peer_{n + 1}_ConnectionStatus=\"{(m_Hosts.Contains(peer.Address) ? "Online" : "Offline")}\"\n");
                 }
                 return (200, text.ToString());
             case "axar:SetAudioPeerConfiguration":
@@ -101,7 +136,7 @@ while (true)
                     return (400, "Error: no Configuration_Address_IPAddress\n");
                 }
                 list.RemoveAll(p => p.Address == address);
-                var added = new Peer($"P{nextId++}", query["Configuration_Name"], address);
+                var added = new Peer($"P{m_NextId++}", query["Configuration_Name"], address);
                 list.Add(added);
                 return (200, $"Configuration_Id=\"{added.Id}\"\n");
             case "axar:RemoveAudioPeer":
@@ -111,6 +146,6 @@ while (true)
                 return (400, $"Error: unknown action {action}\n");
         }
     }
-}
 
-record Peer(string Id, string Name, string Address);
+    private record Peer(string Id, string Name, string Address);
+}
