@@ -188,6 +188,14 @@ class Peer : ITcpClientChannelHandler, ITcpServerChannelHandler
         {
             return Enum.Parse(type, text, true);
         }
+        // A struct of one public field (such as TcdsSensor) takes the value of that field.
+        var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+        if (type.IsValueType && !type.IsPrimitive && fields.Length == 1)
+        {
+            var value = Activator.CreateInstance(type);
+            fields[0].SetValue(value, Convert(text, fields[0].FieldType));
+            return value;
+        }
         if (type == typeof(DateTime))
         {
             return DateTime.Parse(text, CultureInfo.InvariantCulture);
