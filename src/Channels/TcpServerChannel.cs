@@ -48,6 +48,7 @@ namespace DRAVEVIA.CIU.Channels
                 .Group(EventLoopGroup, ChildGroup)
                 .Channel<TcpServerSocketChannel>()
                 .Option(ChannelOption.SoReuseaddr, true)
+                .Option(ChannelOption.AutoRead, false)
                 .ChildOption(ChannelOption.TcpNodelay, true)
                 .ChildHandler(new ActionChannelInitializer<IChannel>(channel =>
                 {
@@ -133,6 +134,8 @@ namespace DRAVEVIA.CIU.Channels
                 m_ServerChannel = server;
                 Logger?.Info($"Listening on port {Port}.");
                 ChannelHandler.ServerStart();
+                // Accepting starts only now, so no client reaches the handler before ServerStart.
+                server.Configuration.AutoRead = true;
             }
             catch (Exception ex)
             {
