@@ -48,7 +48,7 @@ namespace DRAVEVIA.CIU.Channels
                 .Group(EventLoopGroup, ChildGroup)
                 .Channel<TcpServerSocketChannel>()
                 .Option(ChannelOption.SoReuseaddr, true)
-                .Option(ChannelOption.AutoRead, false)
+                .Handler(new ListenWatch(this))
                 .ChildOption(ChannelOption.TcpNodelay, true)
                 .ChildHandler(new ActionChannelInitializer<IChannel>(channel =>
                 {
@@ -129,13 +129,10 @@ namespace DRAVEVIA.CIU.Channels
                 if (!m_Started)
                 {
                     await server.CloseAsync();
+                    ChannelHandler.ServerStop();
                     return;
                 }
                 m_ServerChannel = server;
-                Logger?.Info($"Listening on port {Port}.");
-                ChannelHandler.ServerStart();
-                // Accepting starts only now, so no client reaches the handler before ServerStart.
-                server.Configuration.AutoRead = true;
             }
             catch (Exception ex)
             {
@@ -144,6 +141,29 @@ namespace DRAVEVIA.CIU.Channels
             finally
             {
                 m_Binding = 0;
+            }
+        }
+
+        /// <summary>
+        /// Calls ServerStart once the bind is done, on the listening channel's own event loop before
+        /// it accepts anything, so no client reaches the handler before ServerStart.
+        /// </summary>
+        private class ListenWatch : ChannelHandlerAdapter
+        {
+            private readonly TcpServerChannel m_Owner;
+
+            public ListenWatch(TcpServerChannel owner)
+            {
+                m_Owner = owner;
+            }
+
+            public override bool IsSharable => true;
+
+            public override void ChannelActive(IChannelHandlerContext context)
+            {
+                m_Owner.Logger?.Info($"Listening on port {m_Owner.Port}.");
+                m_Owner.ChannelHandler.ServerStart();
+                context.FireChannelActive();
             }
         }
     }
