@@ -18,10 +18,20 @@ namespace DRAVEVIA.CIU.Channels
     /// </summary>
     public abstract class TcpChannel
     {
+        private IEventLoopGroup m_EventLoopGroup;
+
         /// <summary>
-        /// One event loop group serves every channel of the program.
+        /// The channel's own event loop, from its start to its stop, so a link that waits in its
+        /// handler (the VMS and TDSP pacing, a console's wait for the PLC) holds up no other link.
         /// </summary>
-        protected static readonly IEventLoopGroup EventLoopGroup = new MultithreadEventLoopGroup();
+        protected IEventLoopGroup EventLoopGroup => m_EventLoopGroup ??= new MultithreadEventLoopGroup(1);
+
+        protected void ShutdownEventLoop()
+        {
+            var group = m_EventLoopGroup;
+            m_EventLoopGroup = null;
+            group?.ShutdownGracefullyAsync(TimeSpan.Zero, TimeSpan.FromSeconds(1));
+        }
 
         /// <summary>
         /// Frame length of fixed-length codecs, or the longest frame of the others (0 for their default).

@@ -124,14 +124,10 @@ namespace DRAVEVIA.CIU.Channels
     /// </summary>
     public class ConsoleTcpServerChannel : TcpServerChannel
     {
-        private readonly IEventLoopGroup m_ChildGroup = new MultithreadEventLoopGroup(1);
-
         public ConsoleTcpServerChannel()
         {
             Codec = TcpCodec.Console;
         }
-
-        protected override IEventLoopGroup ChildGroup => m_ChildGroup;
     }
 
     public class VmsTcpServerChannel : TcpServerChannel

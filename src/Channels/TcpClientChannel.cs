@@ -48,6 +48,10 @@ namespace DRAVEVIA.CIU.Channels
 
         public async Task StartAsync()
         {
+            if (m_Bootstrap == null)
+            {
+                Initialize();
+            }
             m_Started = true;
             await ConnectAsync();
         }
@@ -60,6 +64,8 @@ namespace DRAVEVIA.CIU.Channels
             {
                 await channel.CloseAsync();
             }
+            m_Bootstrap = null;
+            ShutdownEventLoop();
         }
 
         public void FrameMove()
@@ -91,14 +97,15 @@ namespace DRAVEVIA.CIU.Channels
 
         private async Task ConnectAsync()
         {
-            if (IsConnected() || Interlocked.Exchange(ref m_Connecting, 1) == 1)
+            var bootstrap = m_Bootstrap;
+            if (bootstrap == null || IsConnected() || Interlocked.Exchange(ref m_Connecting, 1) == 1)
             {
                 return;
             }
             m_LastConnectTime = DateTime.Now;
             try
             {
-                var channel = await m_Bootstrap.ConnectAsync(Host, Port);
+                var channel = await bootstrap.ConnectAsync(Host, Port);
                 if (!m_Started)
                 {
                     await channel.CloseAsync();

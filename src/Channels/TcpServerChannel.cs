@@ -35,17 +35,12 @@ namespace DRAVEVIA.CIU.Channels
 
         public ITcpServerChannelHandler ChannelHandler { get; set; }
 
-        /// <summary>
-        /// The event loops that serve the accepted connections.
-        /// </summary>
-        protected virtual IEventLoopGroup ChildGroup => EventLoopGroup;
-
         protected override ITcpChannelHandler Handler => ChannelHandler;
 
         public void Initialize()
         {
             m_Bootstrap = new ServerBootstrap()
-                .Group(EventLoopGroup, ChildGroup)
+                .Group(EventLoopGroup, EventLoopGroup)
                 .Channel<TcpServerSocketChannel>()
                 .Option(ChannelOption.SoReuseaddr, true)
                 .Handler(new ListenWatch(this))
@@ -61,6 +56,10 @@ namespace DRAVEVIA.CIU.Channels
 
         public async Task StartAsync()
         {
+            if (m_Bootstrap == null)
+            {
+                Initialize();
+            }
             m_Started = true;
             await ListenAsync();
         }
@@ -84,6 +83,8 @@ namespace DRAVEVIA.CIU.Channels
             }
             await CloseAllClientAsync();
             ChannelHandler.ServerStop();
+            m_Bootstrap = null;
+            ShutdownEventLoop();
         }
 
         /// <summary>
@@ -118,14 +119,15 @@ namespace DRAVEVIA.CIU.Channels
 
         private async Task ListenAsync()
         {
-            if (IsStarted() || Interlocked.Exchange(ref m_Binding, 1) == 1)
+            var bootstrap = m_Bootstrap;
+            if (bootstrap == null || IsStarted() || Interlocked.Exchange(ref m_Binding, 1) == 1)
             {
                 return;
             }
             m_LastListenTime = DateTime.Now;
             try
             {
-                var server = await m_Bootstrap.BindAsync(IPAddress.Loopback, Port);
+                var server = await bootstrap.BindAsync(IPAddress.Loopback, Port);
                 if (!m_Started)
                 {
                     await server.CloseAsync();
