@@ -197,7 +197,7 @@ namespace DRAVEVIA.CIU.Channels
             }
             catch (Exception ex)
             {
-                Logger.Warn($"Mqtt client connect to {Host}:{Port} fail.", ex);
+                Logger.Warn($"Mqtt client connect to {Host}:{Port} fail: {ex.GetBaseException().Message}");
             }
             finally
             {
