@@ -118,10 +118,6 @@ namespace DRAVEVIA.CIU.Channels
         }
     }
 
-    /// <summary>
-    /// A console server blocks the thread that reads its console until the ACCS link fetches the
-    /// last control data, so its connections get a thread of their own.
-    /// </summary>
     public class ConsoleTcpServerChannel : TcpServerChannel
     {
         public ConsoleTcpServerChannel()
