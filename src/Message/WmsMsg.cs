@@ -114,12 +114,11 @@ namespace DRAVEVIA.CIU.Message
 
         /// <summary>
         /// One line naming the header identifiers, the equipment, and the field that failed with
-        /// its value.
+        /// its value (MsgUtils words it).
         /// </summary>
         public string CreateInvalidMessage(string field, string value)
         {
-            var header = Gtosplus_ops_header;
-            return "source_m:" + header?.Source_m + ",event_id:" + header?.Event_id + ",trans_id:" + header?.Trans_id + ",eqpt_id:" + GetEqptId() + ",eqpt_m:" + GetEqptName() + ", error_field:" + field + ",error_field_value:" + value;
+            return DRAVEVIA.CIU.Contexts.MsgUtils.CreateInvalidMessage(this, field, value);
         }
 
         private class Envelope
