@@ -536,6 +536,10 @@ namespace DRAVEVIA.CIU.Contexts
             {
                 this.AntiClient.StopAsync();
             }
+            else if (this.AntiServer != null && string.Equals(channel, this.AntiServer.Name, StringComparison.OrdinalIgnoreCase))
+            {
+                this.AntiServer.StopAsync();
+            }
             else
             {
                 throw new Exception($"Unknown channel name of {channel}.");

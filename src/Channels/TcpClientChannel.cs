@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using DotNetty.Transport.Bootstrapping;
@@ -105,7 +106,8 @@ namespace DRAVEVIA.CIU.Channels
             m_LastConnectTime = DateTime.Now;
             try
             {
-                var channel = await bootstrap.ConnectAsync(Host, Port);
+                // An address is connected as it is: DotNetty's resolver would look it up in reverse first.
+                var channel = IPAddress.TryParse(Host, out var address) ? await bootstrap.ConnectAsync(address, Port) : await bootstrap.ConnectAsync(Host, Port);
                 if (!m_Started)
                 {
                     await channel.CloseAsync();

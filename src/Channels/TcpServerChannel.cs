@@ -12,7 +12,7 @@ using DotNetty.Transport.Channels.Sockets;
 namespace DRAVEVIA.CIU.Channels
 {
     /// <summary>
-    /// A TCP server link listening on the loopback address. A failed bind is logged and tried again
+    /// A TCP server link listening on every address of the machine. A failed bind is logged and tried again
     /// by FrameMove every RelistenInterval milliseconds while started. UseLibuv is read but the
     /// socket transport serves both values.
     /// </summary>
@@ -127,7 +127,7 @@ namespace DRAVEVIA.CIU.Channels
             m_LastListenTime = DateTime.Now;
             try
             {
-                var server = await bootstrap.BindAsync(IPAddress.Loopback, Port);
+                var server = await bootstrap.BindAsync(IPAddress.Any, Port);
                 if (!m_Started)
                 {
                     await server.CloseAsync();

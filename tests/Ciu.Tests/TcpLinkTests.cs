@@ -90,20 +90,24 @@ namespace Ciu.Tests
             using var cms = new RunningContext("cms");
             using var plc = TestPeer.Listen(Kit.Settings.AccsClient_CMSH.Port, TcpCodec.Accs);
             using var vms = TestPeer.Connect(Kit.Settings.VmsServer_CABIN.Port, TcpCodec.Vms, VmsMsg.Length);
+            using var anti = TestPeer.Connect(Kit.Settings.AntiServer.Port, TcpCodec.Anticollision, AnticollisionMsg.Length);
             JObject Dump() => JObject.Parse(cms.Command("dumpsys"));
             Assert.True(Kit.WaitUntil(() => (bool)Dump()["ACCS_CMSH"]["ChannelConnected"] && (bool)Dump()["VMS_CABIN"]["ClientConnected"]));
             Assert.StartsWith("127.0.0.1:", (string)((JProperty)Dump()["VMS_CABIN"]["ChannelClients"].First).Value);
 
             cms.Command("stop ACCS_CMSH");
             cms.Command("stop VMS_CABIN");
-            Assert.True(Kit.WaitUntil(() => plc.Disconnects == 1 && vms.Disconnects == 1));
+            cms.Command("stop ANTI_SERVER");
+            Assert.True(Kit.WaitUntil(() => plc.Disconnects == 1 && vms.Disconnects == 1 && anti.Disconnects == 1));
             var dump = Dump();
             Assert.False((bool)dump["ACCS_CMSH"]["ChannelConnected"]);
             Assert.False((bool)dump["VMS_CABIN"]["ChannelServerStarted"]);
+            Assert.False((bool)dump["ANTICOLLISION_SERVER"]["ChannelServerStarted"]);
 
             cms.Command("start ACCS_CMSH");
             cms.Command("start VMS_CABIN");
-            Assert.True(Kit.WaitUntil(() => plc.Connections == 1 && vms.Connections == 1));
+            cms.Command("start ANTI_SERVER");
+            Assert.True(Kit.WaitUntil(() => plc.Connections == 1 && vms.Connections == 1 && anti.Connections == 1));
             Assert.True(Kit.WaitUntil(() => (bool)Dump()["ACCS_CMSH"]["ChannelConnected"] && (bool)Dump()["VMS_CABIN"]["ClientConnected"]));
         }
 
