@@ -24,7 +24,17 @@ namespace DRAVEVIA.CIU.Channels
         /// The channel's own event loop, from its start to its stop, so a link that waits in its
         /// handler (the VMS and TDSP pacing, a console's wait for the PLC) holds up no other link.
         /// </summary>
-        protected IEventLoopGroup EventLoopGroup => m_EventLoopGroup ??= new MultithreadEventLoopGroup(1);
+        protected IEventLoopGroup EventLoopGroup
+        {
+            get
+            {
+                if (m_EventLoopGroup == null)
+                {
+                    m_EventLoopGroup = new MultithreadEventLoopGroup(1);
+                }
+                return m_EventLoopGroup;
+            }
+        }
 
         protected void ShutdownEventLoop()
         {

@@ -115,7 +115,7 @@ namespace DRAVEVIA.CIU.Channels
             }
             catch (Exception ex)
             {
-                Logger?.Warn($"Connect to {Host}:{Port} failed: {ex.GetBaseException().Message}");
+                Logger?.Warn($"{ex.GetBaseException().Message}, connect to {Host}:{Port} fail.");
             }
             finally
             {

@@ -138,7 +138,7 @@ namespace DRAVEVIA.CIU.Channels
             }
             catch (Exception ex)
             {
-                Logger?.Warn($"Listen on port {Port} failed: {ex.GetBaseException().Message}");
+                Logger?.Warn($"{ex.GetBaseException().Message}, listen on port {Port} fail.");
             }
             finally
             {

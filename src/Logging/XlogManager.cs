@@ -90,10 +90,22 @@ namespace DRAVEVIA.CIU.Logging
             public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
             {
                 var text = formatter(state, exception);
-                if (logLevel >= LogLevel.Error) Logger_NETTY.Error(text, exception);
-                else if (logLevel >= LogLevel.Warning) Logger_NETTY.Warn(text, exception);
-                else if (logLevel >= LogLevel.Information) Logger_NETTY.Info(text, exception);
-                else Logger_NETTY.Debug(text, exception);
+                if (logLevel >= LogLevel.Error)
+                {
+                    Logger_NETTY.Error(text, exception);
+                }
+                else if (logLevel >= LogLevel.Warning)
+                {
+                    Logger_NETTY.Warn(text, exception);
+                }
+                else if (logLevel >= LogLevel.Information)
+                {
+                    Logger_NETTY.Info(text, exception);
+                }
+                else
+                {
+                    Logger_NETTY.Debug(text, exception);
+                }
             }
 
             public void Dispose()

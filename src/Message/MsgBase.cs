@@ -125,16 +125,55 @@ namespace DRAVEVIA.CIU.Message
             return value;
         }
 
-        public void Field(ref byte value) { value = Reading ? (byte)Number(0, 1) : Write(value, 1, value); }
-        public void Field(ref sbyte value) { value = Reading ? (sbyte)Number(0, 1) : Write((byte)value, 1, value); }
-        public void Field(ref bool value) { value = Reading ? Number(0, 1) != 0 : Write(value ? 1UL : 0UL, 1, value); }
-        public void Field(ref short value) { value = Reading ? (short)Number(0, 2) : Write((ushort)value, 2, value); }
-        public void Field(ref ushort value) { value = Reading ? (ushort)Number(0, 2) : Write(value, 2, value); }
-        public void Field(ref int value) { value = Reading ? (int)Number(0, 4) : Write((uint)value, 4, value); }
-        public void Field(ref uint value) { value = Reading ? (uint)Number(0, 4) : Write(value, 4, value); }
-        public void Field(ref long value) { value = Reading ? (long)Number(0, 8) : Write((ulong)value, 8, value); }
-        public void Field(ref float value) { value = Reading ? BitConverter.Int32BitsToSingle((int)Number(0, 4)) : Write((uint)BitConverter.SingleToInt32Bits(value), 4, value); }
-        public void Field(ref double value) { value = Reading ? BitConverter.Int64BitsToDouble((long)Number(0, 8)) : Write((ulong)BitConverter.DoubleToInt64Bits(value), 8, value); }
+        public void Field(ref byte value)
+        {
+            value = Reading ? (byte)Number(0, 1) : Write(value, 1, value);
+        }
+
+        public void Field(ref sbyte value)
+        {
+            value = Reading ? (sbyte)Number(0, 1) : Write((byte)value, 1, value);
+        }
+
+        public void Field(ref bool value)
+        {
+            value = Reading ? Number(0, 1) != 0 : Write(value ? 1UL : 0UL, 1, value);
+        }
+
+        public void Field(ref short value)
+        {
+            value = Reading ? (short)Number(0, 2) : Write((ushort)value, 2, value);
+        }
+
+        public void Field(ref ushort value)
+        {
+            value = Reading ? (ushort)Number(0, 2) : Write(value, 2, value);
+        }
+
+        public void Field(ref int value)
+        {
+            value = Reading ? (int)Number(0, 4) : Write((uint)value, 4, value);
+        }
+
+        public void Field(ref uint value)
+        {
+            value = Reading ? (uint)Number(0, 4) : Write(value, 4, value);
+        }
+
+        public void Field(ref long value)
+        {
+            value = Reading ? (long)Number(0, 8) : Write((ulong)value, 8, value);
+        }
+
+        public void Field(ref float value)
+        {
+            value = Reading ? BitConverter.Int32BitsToSingle((int)Number(0, 4)) : Write((uint)BitConverter.SingleToInt32Bits(value), 4, value);
+        }
+
+        public void Field(ref double value)
+        {
+            value = Reading ? BitConverter.Int64BitsToDouble((long)Number(0, 8)) : Write((ulong)BitConverter.DoubleToInt64Bits(value), 8, value);
+        }
 
         public void Field(ref DateTime value)
         {
@@ -219,7 +258,5 @@ namespace DRAVEVIA.CIU.Message
             }
             return (TBase)Activator.CreateInstance(type);
         }
-
-        public static IEnumerable<string> TransIds => s_Types.Keys;
     }
 }

@@ -38,12 +38,18 @@ namespace DRAVEVIA.CIU.Message
 
         public static TdspMsg DecodeFrame(byte[] frame, int length)
         {
-            TdspMsg message = (length > 0 ? frame[0] : 0) switch
+            TdspMsg message;
+            switch (length > 0 ? frame[0] : 0)
             {
-                1 => new TdspMsg_Input(),
-                2 => new TdspMsg_Output(),
-                _ => throw new MessageInvalidException("Unknown tdsp message tag " + (length > 0 ? frame[0] : -1) + ".")
-            };
+                case 1:
+                    message = new TdspMsg_Input();
+                    break;
+                case 2:
+                    message = new TdspMsg_Output();
+                    break;
+                default:
+                    throw new MessageInvalidException("Unknown tdsp message tag " + (length > 0 ? frame[0] : -1) + ".");
+            }
             message.Decode(frame, length);
             return message;
         }

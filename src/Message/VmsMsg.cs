@@ -35,13 +35,21 @@ namespace DRAVEVIA.CIU.Message
 
         public static VmsMsg DecodeFrame(byte[] frame, int length)
         {
-            VmsMsg message = (length > 0 ? frame[0] : 0) switch
+            VmsMsg message;
+            switch (length > 0 ? frame[0] : 0)
             {
-                1 => new VmsMsg_Input(),
-                2 => new VmsMsg_Output_LORS(),
-                3 => new VmsMsg_Output_CABIN(),
-                _ => throw new MessageInvalidException("Unknown vms message tag " + (length > 0 ? frame[0] : -1) + ".")
-            };
+                case 1:
+                    message = new VmsMsg_Input();
+                    break;
+                case 2:
+                    message = new VmsMsg_Output_LORS();
+                    break;
+                case 3:
+                    message = new VmsMsg_Output_CABIN();
+                    break;
+                default:
+                    throw new MessageInvalidException("Unknown vms message tag " + (length > 0 ? frame[0] : -1) + ".");
+            }
             message.Decode(frame, length);
             return message;
         }

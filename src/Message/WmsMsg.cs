@@ -85,7 +85,10 @@ namespace DRAVEVIA.CIU.Message
         /// </summary>
         public void SetEventInfo(string eventClass, string eqptId, DateTime time)
         {
-            Gtosplus_ops_header ??= new WmsMsgHeader();
+            if (Gtosplus_ops_header == null)
+            {
+                Gtosplus_ops_header = new WmsMsgHeader();
+            }
             Gtosplus_ops_header.Event_class_c = eventClass;
             Gtosplus_ops_header.Event_id = eqptId + time.ToString("yyyyMMddHHmmssfff");
             Gtosplus_ops_header.Event_dt = time.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -101,15 +104,33 @@ namespace DRAVEVIA.CIU.Message
         public bool Validate(string eqptId, string trolleyType, out string reason)
         {
             var body = Gtosplus_ops_body;
-            (string Field, string Value) failed = body == null ? ("gtosplus_ops_body", string.Empty)
-                : body.Eqpt_id != eqptId ? ("eqpt_id", body.Eqpt_id)
-                : !string.IsNullOrEmpty(trolleyType) && body.Trolley_type_c != trolleyType ? ("trolley_type_c", body.Trolley_type_c)
-                : body.GetType().GetProperties()
-                    .Where(p => p.IsDefined(typeof(RequiredAttribute), true) && string.IsNullOrWhiteSpace(p.GetValue(body) as string))
-                    .Select(p => (p.Name.ToLowerInvariant(), (string)p.GetValue(body)))
-                    .FirstOrDefault();
-            reason = failed.Field == null ? string.Empty : CreateInvalidMessage(failed.Field, failed.Value ?? string.Empty);
-            return failed.Field == null;
+            if (body == null)
+            {
+                return Invalid("gtosplus_ops_body", string.Empty, out reason);
+            }
+            if (body.Eqpt_id != eqptId)
+            {
+                return Invalid("eqpt_id", body.Eqpt_id, out reason);
+            }
+            if (!string.IsNullOrEmpty(trolleyType) && body.Trolley_type_c != trolleyType)
+            {
+                return Invalid("trolley_type_c", body.Trolley_type_c, out reason);
+            }
+            foreach (var property in body.GetType().GetProperties())
+            {
+                if (property.IsDefined(typeof(RequiredAttribute), true) && string.IsNullOrWhiteSpace(property.GetValue(body) as string))
+                {
+                    return Invalid(property.Name.ToLowerInvariant(), (string)property.GetValue(body), out reason);
+                }
+            }
+            reason = string.Empty;
+            return true;
+        }
+
+        private bool Invalid(string field, string value, out string reason)
+        {
+            reason = CreateInvalidMessage(field, value ?? string.Empty);
+            return false;
         }
 
         /// <summary>

@@ -1,40 +1,32 @@
 // Stand-in for the audio bridge devices of the console link (the amplifiers and the ACOC, ROC,
 // CABIN and LROS stations). Each port given on the command line is one bridge on 127.0.0.1 that
 // answers /vapix/audiorelay with action=axar:GetAudioPeers, axar:SetAudioPeerConfiguration and
-// axar:RemoveAudioPeer, keeping its peer list in memory. Requests need basic credentials
-// (root/pass unless --auth USER:PASSWORD is given); wrong or missing ones get 401.
+// axar:RemoveAudioPeer, keeping its peer list in memory. Requests need the basic credentials of
+// the shipped settings (root/pass); wrong or missing ones get 401.
 // A peer counts as "Online" when its address is one of the bridges this program serves.
-// Usage: dotnet run --project stubs/AudioBridge -- [--auth USER:PASSWORD] PORT [PORT ...]
+// Usage: dotnet run --project stubs/AudioBridge -- PORT [PORT ...]
 // Tests may run the same bridges in-process: new AudioBridges(ports) ... Dispose().
 using System.Net;
 using System.Text;
 
-var auth = "root:pass";
 var ports = new List<int>();
-for (var i = 0; i < args.Length; i++)
+foreach (var arg in args)
 {
-    if (args[i] == "--auth" && i + 1 < args.Length)
+    if (!int.TryParse(arg, out var port))
     {
-        auth = args[++i];
-    }
-    else if (int.TryParse(args[i], out var port))
-    {
-        ports.Add(port);
-    }
-    else
-    {
-        Console.Error.WriteLine($"Bad argument {args[i]}. Usage: [--auth USER:PASSWORD] PORT [PORT ...]");
+        Console.Error.WriteLine($"Bad argument {arg}. Usage: PORT [PORT ...]");
         return 1;
     }
+    ports.Add(port);
 }
 if (ports.Count == 0)
 {
-    Console.Error.WriteLine("Usage: [--auth USER:PASSWORD] PORT [PORT ...]");
+    Console.Error.WriteLine("Usage: PORT [PORT ...]");
     return 1;
 }
 
-using var bridges = new AudioBridges(ports, auth, Console.WriteLine);
-Console.WriteLine($"Audio bridges on {string.Join(", ", ports.Select(p => $"127.0.0.1:{p}"))}, credentials {auth}.");
+using var bridges = new AudioBridges(ports, Console.WriteLine);
+Console.WriteLine($"Audio bridges on {string.Join(", ", ports.Select(p => $"127.0.0.1:{p}"))}, credentials root/pass.");
 await Task.Delay(Timeout.Infinite);
 return 0;
 
@@ -50,9 +42,9 @@ public sealed class AudioBridges : IDisposable
     private readonly Action<string> m_Log;
     private int m_NextId = 1;
 
-    public AudioBridges(IEnumerable<int> ports, string auth = "root:pass", Action<string> log = null)
+    public AudioBridges(IEnumerable<int> ports, Action<string> log = null)
     {
-        m_Expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(auth));
+        m_Expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("root:pass"));
         m_Hosts = ports.Select(p => $"127.0.0.1:{p}").ToHashSet();
         m_Peers = ports.ToDictionary(p => p, p => new List<Peer>());
         m_Log = log ?? (_ => { });

@@ -27,8 +27,8 @@ var (codec, size) = protocol switch
     "cnrs" => (TcpCodec.Cnrs, 0),
     "console" => (TcpCodec.Console, 0),
     "vms" => (TcpCodec.Vms, VmsMsg.Length),
-    "tdsp" => (TcpCodec.Tdsp, 42),
-    "anti" => (TcpCodec.Anticollision, 60),
+    "tdsp" => (TcpCodec.Tdsp, TdspMsg.Length),
+    "anti" => (TcpCodec.Anticollision, AnticollisionMsg.Length),
     "wms" => (TcpCodec.Wms, 0),
     _ => (null, 0)
 };

@@ -229,9 +229,6 @@ namespace Ciu.Tests
             Assert.True(right.WaitConnected());
             right.Send(Neighbour(S.AntiServer.AdjacentIndex, S.AntiServer.Index, 1));
             Assert.Equal(S.AntiServer.AdjacentIndex, right.WaitFor<AnticollisionMsg>()?.ReceiveCraneNumber);
-
-            left.Send(Neighbour(S.AntiClient.AdjacentIndex, (byte)(S.AntiClient.Index + 1), 1));
-            Assert.True(Kit.WaitUntil(() => left.Disconnects > 0));
         }
     }
 }

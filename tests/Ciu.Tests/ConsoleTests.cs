@@ -28,7 +28,7 @@ namespace Ciu.Tests
         private static readonly string Alias = Kit.Settings.CraneAlias;
 
         [Fact]
-        public void Plc_listen_command_starts_and_stops_a_console_server_and_the_output_reports_it()
+        public void PlcListenCommandStartsAndStopsAConsoleServerAndTheOutputReportsIt()
         {
             using var plc = new Plc();
             using var context = new RunningContext("console");
@@ -47,21 +47,21 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void Roc_console_is_answered_published_relayed_and_refused_with_codes()
+        public void RocConsoleIsAnsweredPublishedRelayedAndRefusedWithCodes()
         {
             ConsoleJob<ConsoleMsg_Input_ROC_INQC, ConsoleMsg_Input_ROC_DQCR, ConsoleMsg_Input_ROC_RCQC, ConsoleMsg_Output_ROC_DQST, ConsoleMsg_Output_ROC_EQER>(
                 RocControl, "ROC", Kit.Settings.AudioClient.Decoder_ROC, o => o.RocControlData);
         }
 
         [Fact]
-        public void Acoc_console_is_answered_published_relayed_and_refused_with_codes()
+        public void AcocConsoleIsAnsweredPublishedRelayedAndRefusedWithCodes()
         {
             ConsoleJob<ConsoleMsg_Input_ACOC_INRQ, ConsoleMsg_Input_ACOC_DACR, ConsoleMsg_Input_ACOC_RCRQ, ConsoleMsg_Output_ACOC_DAST, ConsoleMsg_Output_ACOC_EXER>(
                 AcocControl, "ACOC", Kit.Settings.AudioClient.Decoder_ACOC, o => o.AcocControlData);
         }
 
         [Fact]
-        public void Plc_audio_command_moves_the_amplifier_to_the_station_bridge()
+        public void PlcAudioCommandMovesTheAmplifierToTheStationBridge()
         {
             var audio = Kit.Settings.AudioClient;
             var bridgesUsed = new[] { audio.Birdge_Amplifier1, audio.Birdge_Amplifier2, audio.Birdge_ACOC, audio.Birdge_ROC, audio.Birdge_CABIN, audio.Birdge_LROS };
@@ -79,7 +79,7 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void Sequence_numbers_wrap_after_99999()
+        public void SequenceNumbersWrapAfter99999()
         {
             var (server, context) = Detached(new ConsoleServer_ROC());
             server.SequenceNumberSend = 99999;
@@ -101,7 +101,7 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void Port_state_follows_listening_connection_and_interaction_alike_for_roc_and_acoc()
+        public void PortStateFollowsListeningConnectionAndInteractionAlikeForRocAndAcoc()
         {
             var N = ConsoleInteractionStatus.Null;
             var I = ConsoleInteractionStatus.Initialized;
@@ -132,7 +132,7 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void Exception_and_released_keep_their_status_against_each_other()
+        public void ExceptionAndReleasedKeepTheirStatusAgainstEachOther()
         {
             var (server, context) = Detached(new ConsoleServer_ACOC());
             server.InteractionStatus = ConsoleInteractionStatus.Working;
@@ -149,7 +149,7 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void Audio_peer_reply_is_parsed_into_peers_with_the_leaders_credentials()
+        public void AudioPeerReplyIsParsedIntoPeersWithTheLeadersCredentials()
         {
             var leader = Kit.Settings.AudioClient.Birdge_CABIN;
             const string reply = "root.AudioRelay.Enabled=yes\n" +

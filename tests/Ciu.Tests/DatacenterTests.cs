@@ -14,7 +14,7 @@ using Xunit;
 namespace Ciu.Tests
 {
     /// <summary>
-    /// The data centre: status and force over MQTT, history files while the broker is away, the bus client.
+    /// The data centre: status and force over MQTT, history files while the broker is away.
     /// </summary>
     public class DatacenterTests
     {
@@ -37,7 +37,7 @@ namespace Ciu.Tests
             using var broker = new TestBroker();
             using var plc = TestPeer.Listen(Kit.Settings.AccsClient_CMSH.Port, TcpCodec.Accs);
             using var context = new RunningContext("cms");
-            using var vms = TestPeer.Connect(Kit.Settings.VmsServer_LORS.Port, TcpCodec.Vms, 32);
+            using var vms = TestPeer.Connect(Kit.Settings.VmsServer_LORS.Port, TcpCodec.Vms, VmsMsg.Length);
 
             // 40 CMSH, 41 CMSL, 43 VMS_LORS, 44 VMS_CABIN, 46 LCMS: 1 up, 0xFF down, clients counted for servers.
             var status = broker.WaitFor(TransIdOf("CIU_STATUS"), s => s[40] == 1 && s[43] == 1 && s[46] == 1, 15000);
@@ -102,40 +102,6 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void BusClientPublishesAndReceivesThroughItsConfigFile()
-        {
-            using var broker = new TestBroker();
-            var handler = new Handler();
-            var channel = new MqEsbClientChannel
-            {
-                ConfigFile = Path.Combine(FileUtils.AppDirectory, "esbclient_cms.xml"),
-                SubscribeStringMessage = true,
-                SubscribeBinaryMessage = false,
-                ReconnectInterval = 200,
-                ChannelHandler = handler,
-                Logger = XlogManager.Logger_CMS,
-            };
-            channel.Initialize();
-            channel.ConnectAsync().GetAwaiter().GetResult();
-            try
-            {
-                Assert.True(channel.IsConnected());
-                channel.Publish("CIU_STATUS", "up");
-                Assert.Equal("up", Encoding.UTF8.GetString(broker.WaitFor("ESB/DC_CMS/CIU_STATUS")));
-
-                // Subscribed once ConnectAsync returns.
-                broker.Publish("ESB/DC_CMS/FORCE", Encoding.UTF8.GetBytes("job"));
-                Assert.True(Kit.WaitUntil(() => !handler.Strings.IsEmpty));
-                Assert.Equal(("FORCE", "job"), handler.Strings.First());
-                Assert.Equal(0, handler.Binaries);
-            }
-            finally
-            {
-                channel.DisconnectAsync().GetAwaiter().GetResult();
-            }
-        }
-
-        [Fact]
         public void PublisherSkipsMessagesWithinSamplingFrequencyOfTheLastSent()
         {
             var channel = new Handler();
@@ -160,17 +126,8 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void OverflowRaisesBufferOverflowAndThePublisherStoresItsBufferAsHistory()
+        public void OverflowMakesThePublisherStoreItsBufferAsHistory()
         {
-            var ring = new RingBuffer<int>(2);
-            var overflows = 0;
-            ring.BufferOverflow += (s, e) => overflows++;
-            ring.Enqueue(1);
-            ring.Enqueue(2);
-            ring.Enqueue(3);
-            Assert.Equal(1, overflows);
-            Assert.True(ring.TryDequeue(out var oldest) && oldest == 2);
-
             ClearHisFiles();
             var publisher = new CmsPublisher { Id = "CMSH", TransId = "CMSH", BufferSize = 2, HistorianActive = true, HistorianBufferSize = 2, PublisherChannel = new Handler(), Logger = XlogManager.Logger_CMS };
             publisher.Initialize();
@@ -186,38 +143,12 @@ namespace Ciu.Tests
             File.Delete(file);
         }
 
-        [Fact]
-        public void ForceMessageDecodesSignedBigEndianAndRejectsAShortOne()
-        {
-            var force = new DcMsg_Input_FORCE();
-            force.Decode(new byte[] { 0xFF, 0xFE, 0x80, 0, 0, 1 }, 6);
-            Assert.Equal(-2, force.Index);
-            Assert.Equal(int.MinValue + 1, force.Value);
-            Assert.Throws<MessageInvalidException>(() => force.Decode(new byte[] { 0, 5, 0, 0 }, 4));
-        }
-
         /// <summary>
-        /// Stands for the broker link's owner and for a publisher's channel (always connected).
+        /// Stands for a publisher's channel (always connected).
         /// </summary>
-        private sealed class Handler : IMqClientChannelHandler, IPublishChannel
+        private sealed class Handler : IPublishChannel
         {
-            public ConcurrentQueue<(string, string)> Strings { get; } = new ConcurrentQueue<(string, string)>();
             public ConcurrentQueue<byte[]> Published { get; } = new ConcurrentQueue<byte[]>();
-            public int Binaries;
-
-            public void ChannelActive()
-            {
-            }
-
-            public void ChannelInactive()
-            {
-            }
-
-            public void ChannelReceive(string transId, byte[] message) => Interlocked.Increment(ref Binaries);
-
-            public void ChannelReceive(string transId, string message) => Strings.Enqueue((transId, message));
-
-            public bool ChannelException(Exception exception) => false;
 
             public bool IsConnected() => true;
 

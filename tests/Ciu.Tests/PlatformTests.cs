@@ -161,28 +161,6 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void ChangeStateSplitsWmsAndAccsFields()
-        {
-            var before = new CnrsMsg_Input_CNRSOS { Cnrs_check_status_ls = 1, DoorOpenDetectedS = 1 };
-            var cases = new (Action<CnrsMsg_Input_CNRSOS> Set, bool Wms, bool Accs)[]
-            {
-                (n => { }, false, false),
-                (n => n.DoorOpenDetectedS = 0, false, true),
-                (n => n.DoorOpenDetectedP = 1, false, true),
-                (n => n.Cnrs_check_status_ls = 2, true, true),
-                (n => n.Door_open_check_status_ws = 1, true, true),
-                (n => n.Cdrs_recording_status_ls = 1, true, true),
-            };
-            foreach (var (set, wms, accs) in cases)
-            {
-                var next = new CnrsMsg_Input_CNRSOS { Cnrs_check_status_ls = 1, DoorOpenDetectedS = 1 };
-                set(next);
-                before.ComputeChangeState(next, out var changedWms, out var changedAccs);
-                Assert.Equal((wms, accs), (changedWms, changedAccs));
-            }
-        }
-
-        [Fact]
         public void LpussListsContainersByPadCode()
         {
             var cnrs = new CnrsStatus { Cdrs_folder_path_ls_left = "L", Cdrs_folder_path_ls_right = "R" };

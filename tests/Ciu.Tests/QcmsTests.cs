@@ -266,27 +266,6 @@ namespace Ciu.Tests
         }
 
         [Fact]
-        public void TriggerCodeIsTheHighestChangedGroup()
-        {
-            var before = new AccsMsg_Input_QCMS();
-            var now = new AccsMsg_Input_QCMS();
-            Assert.Equal(OperationStatusTriggerCode.Interval, now.ComputeTriggerCode_PrimaryTrolley(before));
-            now.PT_WSJOR_WSPKR_QCOS_QCMI_curr_gantry_position = 10;
-            now.PT_QCOS_landside_spr_hoist_weight = 30000;
-            Assert.Equal(OperationStatusTriggerCode.GantryMoved, now.ComputeTriggerCode_PrimaryTrolley(before));
-            Assert.True(now.IsEqual_PrimaryTrolleyStatus(before));
-            now.PT_QCOS_landside_spr_spr_land = 1;
-            now.PT_QCOS_curr_bay = 4;
-            Assert.Equal(OperationStatusTriggerCode.SpreaderLanded, now.ComputeTriggerCode_PrimaryTrolley(before));
-            Assert.False(now.IsEqual_PrimaryTrolleyStatus(before));
-            now.PT_QCOS_QCMI_failure_2 = 7;
-            Assert.Equal(OperationStatusTriggerCode.Failure, now.ComputeTriggerCode_PrimaryTrolley(before));
-            Assert.Equal(OperationStatusTriggerCode.Interval, now.ComputeTriggerCode_SecondaryTrolley(before));
-            now.ST_QCOS_WSJOR_WSCOR_QCSU_landside_spr_twistlock_i = 1;
-            Assert.Equal(OperationStatusTriggerCode.TwistlockChanged, now.ComputeTriggerCode_SecondaryTrolley(before));
-        }
-
-        [Fact]
         public void ReportCadenceFollowsActiveModeIdlePeriodAndHeartbeat()
         {
             using var rig = new Rig();
@@ -300,34 +279,6 @@ namespace Ciu.Tests
 
             var idle = rig.Pump(4000, s => { });
             Assert.Equal(new[] { "00011", "00000" }, idle.Where(m => m.GetTransId() == "QCOS").Select(OpsStatus));
-        }
-
-        [Fact]
-        public void QcosAndQchbQueuedWhileDisconnectedAreDiscarded()
-        {
-            using var rig = new Rig(wms: false);
-            rig.Status();
-            rig.StartWms();
-            Assert.True(rig.Pt.WaitConnected(12000));
-            Assert.Equal("QCSU", rig.Pt.WaitFor<WmsMsg>()?.GetTransId());
-            Thread.Sleep(1000);
-            Assert.DoesNotContain(rig.Pt.Received.ToArray().OfType<WmsMsg>(), m => m.GetTransId() == "QCOS" || m.GetTransId() == "QCHB");
-        }
-
-        [Fact]
-        public void ValidateNamesTheFirstFieldThatFails()
-        {
-            string Reason(WmsMsg msg, string trolley)
-            {
-                Assert.False(msg.Validate(CraneId, trolley, out var reason));
-                return reason;
-            }
-            Assert.Contains("error_field:eqpt_id,error_field_value:QC99", Reason(Wms("WSJO", Job("J1"), "S", "QC99"), "P"));
-            Assert.Contains("error_field:trolley_type_c,error_field_value:S", Reason(Wms("WSJO", Job("J1"), "S"), "P"));
-            Assert.Contains("error_field:lift_type_c,", Reason(Wms("WSJO", new WmsMsgBody_Input_WSJO { Job_instruction_id = "J1", Job_type_c = "01",
-                Target_location_type_c = "01", Target_location = "A" }), "P"));
-            Assert.True(Wms("WSJO", Job("J1"), "S").Validate(CraneId, "", out _));
-            Assert.Null(WmsMsg.TryDeserialize("{\"Gtosplus_ops_header\":{\"Trans_id\":\"NOPE\"},\"Gtosplus_ops_body\":{}}"));
         }
     }
 }

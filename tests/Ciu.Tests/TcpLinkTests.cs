@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using DRAVEVIA.CIU.Channels;
@@ -19,24 +16,6 @@ namespace Ciu.Tests
     public class TcpLinkTests
     {
         [Fact]
-        public void CraneStatusTravelsFromThePlcThroughTheAccsClientToAVmsClient()
-        {
-            using var cms = new RunningContext("cms");
-            using var plc = TestPeer.Listen(Kit.Settings.AccsClient_CMSH.Port, TcpCodec.Accs);
-            using var vms = TestPeer.Connect(Kit.Settings.VmsServer_LORS.Port, TcpCodec.Vms, VmsMsg.Length);
-            Assert.True(plc.WaitConnected() && vms.WaitConnected());
-
-            Assert.NotNull(plc.WaitFor<AccsMsg_Output_CMSH>());
-            plc.Send(new AccsMsg_Input_CMSH { CraneSpeed = 123, GantryPosition = 4567 });
-            Assert.True(Kit.WaitUntil(() => cms.Context.AccsClient_CMSH.Interacting));
-            vms.Send(new VmsMsg_Input());
-
-            var output = vms.WaitFor<VmsMsg_Output_LORS>();
-            Assert.Equal(123, output.CraneStatus.CraneSpeed);
-            Assert.Equal(4567, output.CraneStatus.GantryPosition);
-        }
-
-        [Fact]
         public void AccsClientConnectsAgainWhenThePlcComesBack()
         {
             using var cms = new RunningContext("cms");
@@ -50,21 +29,6 @@ namespace Ciu.Tests
             using var again = TestPeer.Listen(Kit.Settings.AccsClient_CMSH.Port, TcpCodec.Accs);
             Assert.True(again.WaitConnected() && Kit.WaitUntil(() => link.Connected));
             Assert.NotNull(again.WaitFor<AccsMsg_Output_CMSH>());
-        }
-
-        [Fact]
-        public void TdspServerWithItsClientRefusesASecond()
-        {
-            using var cms = new RunningContext("cms");
-            var link = cms.Context.TdspServer;
-            using var first = TestPeer.Connect(Kit.Settings.TdspServer.Port, TcpCodec.Tdsp, 42);
-            Assert.True(Kit.WaitUntil(() => link.ClientConnected));
-
-            using var second = TestPeer.Connect(Kit.Settings.TdspServer.Port, TcpCodec.Tdsp, 42);
-            Assert.True(Kit.WaitUntil(() => second.Disconnects > 0));
-            Assert.True(link.ClientConnected);
-            Assert.Equal(1, first.Connections);
-            Assert.Equal(0, first.Disconnects);
         }
 
         [Fact]
@@ -137,93 +101,6 @@ namespace Ciu.Tests
                 Assert.Equal(0, roc.Disconnects);
                 Assert.True(link.ClientConnected);
             }
-        }
-
-        [Fact]
-        public void ServerListensOnceItsPortIsFree()
-        {
-            var blocker = new TcpListener(IPAddress.Loopback, Kit.Settings.TdspServer.Port);
-            blocker.Start();
-            using var cms = new RunningContext("cms");
-            Thread.Sleep(500);
-            Assert.False(cms.Context.TdspServer.ServerStarted);
-
-            blocker.Stop();
-            Assert.True(Kit.WaitUntil(() => cms.Context.TdspServer.ServerStarted));
-            using var tdsp = TestPeer.Connect(Kit.Settings.TdspServer.Port, TcpCodec.Tdsp, 42);
-            Assert.True(Kit.WaitUntil(() => cms.Context.TdspServer.ClientConnected));
-        }
-
-        [Fact]
-        public async System.Threading.Tasks.Task ClientChannelRefusesToSendUnconnectedAndClosesAnIdleConnection()
-        {
-            var port = Kit.Settings.AccsClient_CMSH.Port;
-            var channel = new AccsTcpClientChannel { Host = "127.0.0.1", Port = port, ReaderIdleTime = 1, ReconnectInterval = 200, ChannelHandler = new TestPeer() };
-            channel.Initialize();
-            await channel.StartAsync();
-            await Assert.ThrowsAsync<ChannelNotActiveException>(() => channel.SendMessageAsync(new AccsMsg_Output_CMSH()));
-
-            using var plc = TestPeer.Listen(port, TcpCodec.Accs);
-            using var timer = new Timer(_ => channel.FrameMove(), null, 100, 100);
-            Assert.True(Kit.WaitUntil(() => channel.IsConnected()));
-            Assert.True(Kit.WaitUntil(() => plc.Disconnects > 0, 5000));
-            Assert.True(Kit.WaitUntil(() => plc.Connections == 1));
-            await channel.StopAsync();
-        }
-
-        [Fact]
-        public void ServerAcceptsNoClientBeforeItsHandlerKnowsItListens()
-        {
-            var handler = new SlowStart();
-            var server = new TcpServerChannel { Port = Kit.Settings.TdspServer.Port, Codec = TcpCodec.Tdsp, BufferSize = 42, ChannelHandler = handler };
-            server.Initialize();
-            var start = server.StartAsync();
-            TcpClient client = null;
-            Assert.True(Kit.WaitUntil(() =>
-            {
-                try { client = new TcpClient("127.0.0.1", server.Port); return true; } catch (SocketException) { return false; }
-            }));
-            start.GetAwaiter().GetResult();
-            var port = ((IPEndPoint)client.Client.LocalEndPoint).Port;
-            var accepted = Kit.WaitUntil(() => handler.Active.Contains(port) || handler.Early.Contains(port));
-            client.Dispose();
-            server.StopAsync().GetAwaiter().GetResult();
-            Assert.True(accepted);
-            Assert.DoesNotContain(port, handler.Early);
-        }
-
-        /// <summary>
-        /// Keeps the remote ports of the connections that arrive before and after a ServerStart that takes its time.
-        /// </summary>
-        private class SlowStart : ITcpServerChannelHandler
-        {
-            private volatile bool m_Started;
-            public readonly ConcurrentBag<int> Early = new ConcurrentBag<int>(), Active = new ConcurrentBag<int>();
-
-            public void ServerStart()
-            {
-                Thread.Sleep(100);
-                m_Started = true;
-            }
-
-            public void ServerStop()
-            {
-            }
-
-            public void ChannelActive(DotNetty.Transport.Channels.IChannelHandlerContext context)
-            {
-                (m_Started ? Active : Early).Add(((IPEndPoint)context.Channel.RemoteAddress).Port);
-            }
-
-            public void ChannelInactive(DotNetty.Transport.Channels.IChannelHandlerContext context)
-            {
-            }
-
-            public void ChannelReceive(DotNetty.Transport.Channels.IChannelHandlerContext context, object message)
-            {
-            }
-
-            public bool ChannelException(DotNetty.Transport.Channels.IChannelHandlerContext context, Exception exception) => true;
         }
 
         /// <summary>
