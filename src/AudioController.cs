@@ -45,8 +45,7 @@ namespace DRAVEVIA.CIU.Contexts
 
             // Only the caller that raises the counter from 0 to 1 proceeds; later callers are
             // refused until finally resets it.
-            Interlocked.Increment(ref m_UpdateFlag);
-            if (m_UpdateFlag != 1)
+            if (Interlocked.Increment(ref m_UpdateFlag) != 1)
             {
                 Logger.Debug($"{Name}:Group deny, grouping {m_UpdateFlag}.");
                 return;
@@ -153,15 +152,13 @@ namespace DRAVEVIA.CIU.Contexts
             await Task.WhenAll(acoc, roc, cabin, lors);
 
             byte res = 0x00;
-            // ACOC wins outright: if grouped there, the other stations are ignored. E.g. ACOC
-            // grouped and connected gives 0x11.
+            // Every station holding the amplifier sets its bits, so the result may show several
+            // stations. E.g. ACOC grouped and connected gives 0x11.
             if (acoc.Result.Grouped)
             {
                 res = ByteUtils.SetBit(res, 0x00);
                 if (acoc.Result.Connected) res = ByteUtils.SetBit(res, 0x04);
-                return res;
             }
-            // ROC, CABIN and LROS can set bits together, so the result may show several stations.
             if (roc.Result.Grouped)
             {
                 res = ByteUtils.SetBit(res, 0x01);

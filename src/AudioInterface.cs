@@ -82,8 +82,8 @@ namespace DRAVEVIA.CIU.Contexts
             {
                 // The password is kept out of the logged URL by logging a masked copy built from
                 // the same query.
-                var query = $"http://{leader.Host}/vapix/audiorelay?format=simple&action=axar:SetAudioPeerConfiguration&Configuration_Name={peer.Name}&Configuration_Address_IPAddress={peer.Host}&Configuration_Credentials_User={peer.UserName}&Configuration_Credentials_Password=";
-                var cmd = new Uri(query + peer.Password);
+                var query = $"http://{leader.Host}/vapix/audiorelay?format=simple&action=axar:SetAudioPeerConfiguration&Configuration_Name={Uri.EscapeDataString(peer.Name)}&Configuration_Address_IPAddress={peer.Host}&Configuration_Credentials_User={Uri.EscapeDataString(peer.UserName)}&Configuration_Credentials_Password=";
+                var cmd = new Uri(query + Uri.EscapeDataString(peer.Password));
                 logger.Debug($"Try add:{new Uri(query + "***").AbsoluteUri}");
 
                 var response = await client.GetAsync(cmd.AbsoluteUri);

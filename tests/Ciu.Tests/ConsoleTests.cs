@@ -67,14 +67,18 @@ namespace Ciu.Tests
             var bridgesUsed = new[] { audio.Birdge_Amplifier1, audio.Birdge_Amplifier2, audio.Birdge_ACOC, audio.Birdge_ROC, audio.Birdge_CABIN, audio.Birdge_LROS };
             using var bridges = new AudioBridges(bridgesUsed.Select(b => int.Parse(b.Host.Split(':')[1])));
             AudioInterface.Http_AddPeer(audio.Birdge_ACOC, audio.Birdge_Amplifier1, XlogManager.Logger_AUDIO).GetAwaiter().GetResult();
+            // Also at the cabin, under a name and password that a query string must escape.
+            var amplifier = new AudioBridge { Name = "AMP #1 & spare", Host = audio.Birdge_Amplifier1.Host, UserName = "root", Password = "p+ss#1" };
+            AudioInterface.Http_AddPeer(audio.Birdge_CABIN, amplifier, XlogManager.Logger_AUDIO).GetAwaiter().GetResult();
             using var plc = new Plc();
             using var context = new RunningContext("console");
 
             plc.Update(i => i.AudioBridgeCommand1 = 0x02);
-            // Low nibble: the station holding the amplifier (ACOC 0x01, ROC 0x02); high nibble: online.
-            plc.Wait(o => o.AudioBridgeStatus1 == 0x11, 15000);
+            // Low nibble: the stations holding the amplifier (ACOC 0x01, ROC 0x02, CABIN 0x04); high nibble: online.
+            plc.Wait(o => o.AudioBridgeStatus1 == 0x55, 15000);
             plc.Wait(o => o.AudioBridgeStatus1 == 0x22 && o.AudioBridgeStatus2 == 0, 15000);
             Assert.Null(Peers(audio.Birdge_ACOC).GetPeerByAddress(audio.Birdge_Amplifier1.Host));
+            Assert.Null(Peers(audio.Birdge_CABIN).GetPeerByAddress(audio.Birdge_Amplifier1.Host));
             Assert.NotNull(Peers(audio.Birdge_ROC).GetPeerByAddress(audio.Birdge_Amplifier1.Host));
         }
 
