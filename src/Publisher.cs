@@ -99,14 +99,13 @@ namespace DRAVEVIA.CIU.Contexts
                     return;
                 }
 
-                // Cleared before aborting so the loop condition ends the thread even if the abort
-                // is swallowed inside WorkFunc.
+                // Cleared before waking the thread so the loop condition ends it.
                 ThreadRunning = false;
                 if (m_Thread != null)
                 {
-                    // Abort can stop WorkFunc mid-send; Join waits until the thread has exited
+                    // Set ends the wait between cycles; Join waits until the thread has exited
                     // before the reference is dropped.
-                    m_Thread.Abort();
+                    m_ThreadWait.Set();
                     m_Thread.Join();
                 }
 
@@ -152,7 +151,7 @@ namespace DRAVEVIA.CIU.Contexts
                     Logger.Error("Thread publisher exception.", ex);
                 }
 
-                // Nothing sets this event, so it only paces the loop by timeout.
+                // Paces the loop by timeout; Stop sets this event to end the wait.
                 m_ThreadWait.WaitOne(ThreadInterval);
                 ThreadHeartBeat++;
             }

@@ -137,8 +137,15 @@ namespace DRAVEVIA.CIU.Contexts
                 if (WmsMsgPublished != null)
                 {
                     // Runs on the worker thread before removal; an exception from a handler is
-                    // caught below and the message is published again next cycle.
-                    WmsMsgPublished.Invoke(message, EventArgs.Empty);
+                    // caught here, so the sent message is still removed and not published again.
+                    try
+                    {
+                        WmsMsgPublished.Invoke(message, EventArgs.Empty);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Warn($"Published handler of {message.GetTransId()} fail.", ex);
+                    }
                 }
 
                 // False when ClearBuffer or an overflow discard already removed the message while

@@ -31,8 +31,7 @@ namespace DRAVEVIA.CIU.Contexts
     private readonly TcpClientChannel m_Channel;
     private Thread? m_Thread = null;
     /// <summary>
-    /// Never signalled in the shown code, so WaitOne only acts as a sleep of ThreadInterval
-    /// milliseconds between passes.
+    /// Paces the passes by ThreadInterval milliseconds; StopThread signals it to end the wait.
     /// </summary>
     private readonly AutoResetEvent m_ThreadWait = new AutoResetEvent(false);
     public bool ThreadRunning { get; private set; }
@@ -203,9 +202,9 @@ namespace DRAVEVIA.CIU.Contexts
 
         if (m_Thread != null)
         {
-          // Abort interrupts a send that may be blocked inside Wait(); the ThreadAbortException is
-          // caught in WorkThread and the loop then ends because ThreadRunning is false.
-          m_Thread.Abort();
+          // Set wakes the worker from its wait between passes; the loop then ends because
+          // ThreadRunning is false, and Join waits for that, so a restart never runs two workers.
+          m_ThreadWait.Set();
           m_Thread.Join();
         }
 

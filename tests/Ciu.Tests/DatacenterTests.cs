@@ -143,6 +143,26 @@ namespace Ciu.Tests
             File.Delete(file);
         }
 
+        [Fact]
+        public void WmsPublisherRemovesASentMessageWhenAHandlerThrows()
+        {
+            var channel = new Handler();
+            var publisher = new WmsPublisher { Id = "WMS", BufferSize = 10, PublisherChannel = channel, Logger = XlogManager.Logger_CMS };
+            publisher.WmsMsgPublished += (m, e) => throw new InvalidOperationException("handler");
+            publisher.BufferMessage(new WmsMsg { Gtosplus_ops_header = new WmsMsgHeader { Trans_id = "QCSU" }, Gtosplus_ops_body = new WmsMsgBody_Output_QCSU() });
+            publisher.Start();
+            try
+            {
+                Assert.True(Kit.WaitUntil(() => publisher.GetBufferdCount() == 0, 2000));
+                Thread.Sleep(200);
+                Assert.Single(channel.Published);
+            }
+            finally
+            {
+                publisher.Stop();
+            }
+        }
+
         /// <summary>
         /// Stands for a publisher's channel (always connected).
         /// </summary>

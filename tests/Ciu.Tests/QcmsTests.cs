@@ -8,6 +8,7 @@ using System.Threading;
 using System.Xml.Linq;
 using DRAVEVIA.CIU.Channels;
 using DRAVEVIA.CIU.Common;
+using DRAVEVIA.CIU.Contexts;
 using DRAVEVIA.CIU.Message;
 using Xunit;
 
@@ -216,6 +217,24 @@ namespace Ciu.Tests
             rig.Qcms.Command($"force {Kit.Settings.Forcing.Index_Startup} 0");
             Assert.NotNull(Next(rig.Pt, "QCSU"));
             Assert.NotNull(Next(rig.St, "QCSU"));
+        }
+
+        [Fact]
+        public void StopAndQuickStartKeepOneWmsWorker()
+        {
+            using var rig = new Rig();
+            var pt = (WmsTcpClient)rig.Qcms.Context.WmsClient_PT;
+            for (var i = 0; i < 3; i++)
+            {
+                rig.Qcms.Command("stop WMS_PT");
+                Assert.True(Kit.WaitUntil(() => !pt.IsConnected()));
+                rig.Qcms.Command("start WMS_PT");
+                Assert.True(Kit.WaitUntil(() => pt.IsConnected()));
+            }
+            // One worker passes about once a ThreadInterval; a worker left over from a stop doubles that.
+            var before = pt.ThreadHeartBeat;
+            Thread.Sleep(2000);
+            Assert.InRange(pt.ThreadHeartBeat - before, 1, 2000 / pt.ThreadInterval + 1);
         }
 
         [Fact]
