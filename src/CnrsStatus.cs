@@ -59,13 +59,15 @@ namespace DRAVEVIA.CIU.Contexts
             }
         }
         /// <summary>
-        /// Written without the lock, so a concurrent DeepCopy may capture one height updated and
-        /// the other not.
+        /// Written under the lock, so a concurrent DeepCopy sees both heights updated or neither.
         /// </summary>
         public void SetCntrHeight(ushort lsHeight, ushort ssHeight)
         {
-            Cntr_height_ls = lsHeight.ToString();
-            Cntr_height_ss = ssHeight.ToString();
+            lock (m_Locker)
+            {
+                Cntr_height_ls = lsHeight.ToString();
+                Cntr_height_ss = ssHeight.ToString();
+            }
         }
 
         /// <summary>
